@@ -8,7 +8,6 @@ using System.Globalization;
 using System.Security.Permissions;
 using Evritra.MCP;
 using Evritra.MCP.Core;
-using Evritra.MCP.Core.Extensions;
 using Evritra.MCP.Core.NavForm;
 using Evritra.MCP.Core.Message;
 using Evritra.MCP.Core.MessageControl;

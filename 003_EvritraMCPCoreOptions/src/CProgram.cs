@@ -1,14 +1,8 @@
 using System;
 using System.Windows.Forms;
-using System.ServiceProcess;
 using System.Runtime.CompilerServices;
 using Evritra.MCP.Core.Engine;
-using Evritra.MCP.Core.GC_Mgmt;
-using Evritra.MCP.Core.Authentication;
-using Evritra.MCP.Core.Registry;
-using Evritra.MCP.Core.ErrorMonitor;
 using Evritra.TVT.Core.Logging;
-using evritra.localeapi.util;
 using Evritra.MCP.Core;
 
 namespace Evritra.MCP.Core.Options

@@ -1,7 +1,6 @@
 namespace Evritra.MCP.Core.Configuration
 {
     using System;
-    using Evritra.TVT.Core.Configuration;
     using Evritra.TVT.Core.Logging;
     using System.IO;
     using Evritra.MCP.Core.DecompressionAddIn;

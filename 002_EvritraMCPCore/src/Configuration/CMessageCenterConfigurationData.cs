@@ -1,12 +1,9 @@
 using System;
 using Evritra.MCP.Core.Configuration;
-using Evritra.MCP.Core.CustomizationInformation;
 using Evritra.MCP.Core.Message;
 using Evritra.TVT.Core.Logging;
 using Evritra.TVT.Core.File;
 using Evritra.MCP.Core.InetTools;
-using Evritra.MCP.Core.CryptographyProvider;
-using Evritra.TVT.Core.System;
 using System.Security;
 using System.Net.Sockets;
 using Evritra.MCP.Core.DecompressionAddIn;

@@ -12,5 +12,9 @@ namespace Evritra.MCP.Core.Engine
         /// Single bit. Any new members need distinct powers of two.
         /// </summary>
         IgnoreDisplayRules = 0x1,
+        /// <summary>
+        /// Every active, unexpired message, including those already shown.
+        /// </summary>
+        Alive = 0x2,
     }
 }

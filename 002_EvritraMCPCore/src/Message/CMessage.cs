@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Globalization;
 using Evritra.TVT.Core.Logging;
-using Evritra.TVT.Core.System;
 using System.Runtime.Serialization;
 using System.Security.Permissions;
 

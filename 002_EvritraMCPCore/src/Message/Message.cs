@@ -13,7 +13,19 @@ namespace Evritra.MCP.Core.Message
 		Marketing = 0x1,
 		System = 0x2,
         UpdateThyself = 0x4,
-        Critical = 0x8
+        Critical = 0x8,
+        RebootRequired = 0x10,
+        DesktopMessage = 0x20,
+        ViewAllMessage = 0x40,
+
+        // The names the option pages and the popup use for the kinds above
+        CriticalNews = Critical,
+        UsefulTips = System,
+        ExclusiveOffers = Marketing,
+
+        // Every kind of message a user can receive, and every bit this enum defines
+        AllMessages = Marketing | System | UpdateThyself | Critical | RebootRequired,
+        AllMessageTypes = AllMessages | DesktopMessage | ViewAllMessage
 	};
 
 	/// <summary>

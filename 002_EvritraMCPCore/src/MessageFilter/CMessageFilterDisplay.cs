@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using Evritra.TVT.Core.Logging;
 using Evritra.MCP.Core.Message;
-using Evritra.MCP.Core.XPath;
 using Evritra.TVT.Core.File;
 using Evritra.MCP.Core.InetTools;
 using Evritra.MCP.Core.Configuration;

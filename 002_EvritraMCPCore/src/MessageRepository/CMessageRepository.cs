@@ -3,7 +3,6 @@ using System.Security;
 using System.Collections;
 
 using Evritra.TVT.Core.File;
-using Evritra.TVT.Core.System;
 using Evritra.TVT.Core.Logging;
 
 using Evritra.MCP.Core.Message;

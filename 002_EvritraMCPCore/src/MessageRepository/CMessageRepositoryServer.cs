@@ -5,7 +5,6 @@ namespace Evritra.MCP.Core.MessageRepository
     using Evritra.MCP.Core.FileDownload;
     using Evritra.MCP.Core.InetTools;
     using Evritra.MCP.Core.Message;
-    using Evritra.MCP.Core.Shared;
     using Evritra.TVT.Core.File;
     using Evritra.TVT.Core.Logging;
     using System;
