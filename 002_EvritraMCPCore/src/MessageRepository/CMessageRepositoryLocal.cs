@@ -466,7 +466,8 @@ namespace Evritra.MCP.Core.MessageRepository
 					{
 						foreach(CMessage currentMessage in m_MessageList)
 						{
-							if(currentMessage.MessagePath == directory)
+							// Both paths are normalised first: a listing may spell the path with the platform's own separators.
+							if(Path.GetFullPath(currentMessage.MessagePath.Replace('\\', Path.DirectorySeparatorChar)) == Path.GetFullPath(directory.Replace('\\', Path.DirectorySeparatorChar)))
 							{
 								found = true;
 								break;
