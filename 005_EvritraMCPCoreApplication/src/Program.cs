@@ -66,8 +66,8 @@ namespace Evritra.MCP.Core.Application
 					bDone = !CanInterruptUser(optionsData);
 					if (!bDone)
 					{
-						Application.EnableVisualStyles();
-						Application.SetCompatibleTextRenderingDefault(false);
+						System.Windows.Forms.Application.EnableVisualStyles();
+						System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
 
 						// Find any messages that should be shown
 						ArrayList msgsToShow = new ArrayList();
@@ -275,7 +275,7 @@ namespace Evritra.MCP.Core.Application
 					if (null != valObj)
 					{
 						// Get the install dir path from the registry
-						checkerPath = valObj.ToString() + @"\" + checkerPath;
+						checkerPath = Path.Combine(valObj.ToString(), checkerPath);
 						if (File.Exists(checkerPath))
 						{
 							// Prepare to exec the checker
