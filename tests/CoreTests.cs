@@ -58,6 +58,18 @@ namespace Evritra.MCP.Tests
             return message;
         }
 
+        /// <summary>
+        /// Adds the messages to the local repository, as a sync does, and saves it.
+        /// </summary>
+        public static void Store(params CMessage[] messages)
+        {
+            CMessageRepositoryLocal local = new CMessageRepositoryLocal();
+            bool loaded = true;
+            local.Load(null, ref loaded);
+            Assert.True(local.Add(new ArrayList(messages), true));
+            Assert.True(local.Save());
+        }
+
         public static string Names(ArrayList messages)
         {
             string names = "";

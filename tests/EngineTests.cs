@@ -4,7 +4,6 @@ using System.IO;
 using Evritra.MCP.Core.Configuration;
 using Evritra.MCP.Core.Engine;
 using Evritra.MCP.Core.Message;
-using Evritra.MCP.Core.MessageRepository;
 using Xunit;
 
 namespace Evritra.MCP.Tests
@@ -20,32 +19,13 @@ namespace Evritra.MCP.Tests
 
         private static CMessage Message(string name, MessageTypes type, byte priority)
         {
-            string folder = Path.Combine(TestEnvironment.WorkDir, "source-" + name);
-            Directory.CreateDirectory(folder);
+            string folder = Sample.Folder("source-" + name);
             File.WriteAllText(Path.Combine(folder, "index.html"), "<html>" + name + "</html>");
-            CMessage message = new CMessage();
-            message.Name = name;
+            CMessage message = Sample.Message(name);
             message.Type = type;
             message.Priority = priority;
             message.MessagePath = folder;
-            message.MetadataLastModified = message.ContentsLastModified = new DateTime(2026, 1, 1);
             return message;
-        }
-
-        private static void Store(params CMessage[] messages)
-        {
-            CMessageRepositoryLocal local = new CMessageRepositoryLocal();
-            bool loaded = true;
-            local.Load(null, ref loaded);
-            Assert.True(local.Add(new ArrayList(messages), true));
-            Assert.True(local.Save());
-        }
-
-        private static string Names(ArrayList messages)
-        {
-            string names = "";
-            foreach (CMessage message in messages) names += message.Name + " ";
-            return names.Trim();
         }
 
         [Fact]
@@ -55,12 +35,12 @@ namespace Evritra.MCP.Tests
             CMessagePolicy policy = shown.GetPolicy(CMessage.McpUser);
             policy.LastShown = DateTime.Now.AddDays(-30);
             shown.AddPolicy(policy);
-            Store(Message("Low", MessageTypes.System, 1), shown, Message("Fresh", MessageTypes.System, 5),
+            Sample.Store(Message("Low", MessageTypes.System, 1), shown, Message("Fresh", MessageTypes.System, 5),
                 Message("Offer", MessageTypes.Marketing, 9), Message("Reboot", MessageTypes.RebootRequired, 9));
 
             CMessageEngine engine = new CMessageEngine();
-            Assert.Equal("Fresh Shown Low", Names(engine.GetMessages(MessageTypes.UsefulTips)));
-            Assert.Equal("Reboot", Names(engine.GetMessages(MessageTypes.RebootRequired)));
+            Assert.Equal("Fresh Shown Low", Sample.Names(engine.GetMessages(MessageTypes.UsefulTips)));
+            Assert.Equal("Reboot", Sample.Names(engine.GetMessages(MessageTypes.RebootRequired)));
             Assert.Equal(5, engine.GetMessages(MessageTypes.AllMessages).Count);
         }
 
@@ -69,7 +49,7 @@ namespace Evritra.MCP.Tests
         {
             CMessage recycled = Message("Recycled", MessageTypes.System, 1);
             recycled.Recycle = true;
-            Store(Message("Kept", MessageTypes.System, 1), recycled);
+            Sample.Store(Message("Kept", MessageTypes.System, 1), recycled);
 
             CMessageEngine engine = new CMessageEngine();
             DateTime before = DateTime.Now;
@@ -84,7 +64,7 @@ namespace Evritra.MCP.Tests
                 Assert.True(policy.LastShown >= before);
                 Assert.Equal(message.Name == "Recycled", policy.DoNotShowAgain);
             }
-            Assert.Equal("Kept", Names(new CMessageEngine().GetMessages(MessageTypes.System)));
+            Assert.Equal("Kept", Sample.Names(new CMessageEngine().GetMessages(MessageTypes.System)));
         }
     }
 }

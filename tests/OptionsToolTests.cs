@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows.Forms;
 using Evritra.MCP.Core.Configuration;
 using Evritra.MCP.Core.Message;
-using Evritra.MCP.Core.MessageRepository;
 using Evritra.MCP.Core.NavForm;
 using Evritra.MCP.Core.Options;
 using Xunit;
@@ -121,24 +120,15 @@ namespace Evritra.MCP.Tests
         {
             string repository = CMessageCenterConfiguration.Data.LocalRepositoryPath;
             if (Directory.Exists(repository)) Directory.Delete(repository, true);
-            ArrayList messages = new ArrayList();
             foreach (string name in new string[] { "Tip", "Offer", "Notice" })
             {
-                string folder = Path.Combine(TestEnvironment.WorkDir, "view-all-" + name);
-                Directory.CreateDirectory(folder);
+                string folder = Sample.Folder("view-all-" + name);
                 File.WriteAllText(Path.Combine(folder, "index.html"), "<html>" + name + "</html>");
-                CMessage message = new CMessage();
-                message.Name = name;
+                CMessage message = Sample.Message(name);
                 message.Type = name == "Offer" ? MessageTypes.Marketing : MessageTypes.System;
                 message.MessagePath = folder;
-                message.MetadataLastModified = message.ContentsLastModified = new DateTime(2026, 1, 1);
-                messages.Add(message);
+                Sample.Store(message);
             }
-            CMessageRepositoryLocal local = new CMessageRepositoryLocal();
-            bool loaded = true;
-            local.Load(null, ref loaded);
-            Assert.True(local.Add(messages, true));
-            Assert.True(local.Save());
 
             Open();
             CMessagesContent page = Find<CMessagesContent>(m_form);
