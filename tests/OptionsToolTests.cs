@@ -116,6 +116,18 @@ namespace Evritra.MCP.Tests
         }
 
         [Fact]
+        public void WithoutOptionsDataThePrivacyPageIsStillShown()
+        {
+            Open();
+            // As after Cancel on the settings read error
+            m_form.Data = null;
+            CPrivacyOptionsContent page = Page<CPrivacyOptionsContent>(2);
+            Assert.NotNull(page);
+            Assert.True(page.Visible);
+            Assert.True(m_form.Visible);
+        }
+
+        [Fact]
         public void ViewAllPageListsTheLocalMessagesAndPages()
         {
             string repository = CMessageCenterConfiguration.Data.LocalRepositoryPath;

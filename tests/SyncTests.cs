@@ -62,7 +62,22 @@ namespace Evritra.MCP.Tests
         }
 
         [Fact]
-        public void AMessageTheTocNoLongerListsIsRemoved()
+        public void ADamagedLocalRepositoryIsFilledAgainThoughTheTocIsUnchanged()
+        {
+            using (TestEnvironment.Serve(m_server))
+            {
+                Assert.True(new CMessageEngine().Sync());
+                string data = Path.GetDirectoryName(CMessageCenterConfiguration.Data.LocalRepositoryPath);
+                string store = Directory.GetFiles(data, "LocalRepository.bin", SearchOption.AllDirectories)[0];
+                File.AppendAllText(store, "x");
+
+                Assert.True(new CMessageEngine().Sync());
+            }
+            Assert.Equal("SecurityNotice Welcome", Names(Stored()));
+        }
+
+        [Fact]
+        public void AMessageTheTocRetiresByAnExpiredEntryIsRemovedWithItsFiles()
         {
             using (TestEnvironment.Serve(m_server))
             {
@@ -70,8 +85,8 @@ namespace Evritra.MCP.Tests
             }
 
             string toc = File.ReadAllText(Path.Combine(m_source, "toc.xml"));
-            int start = toc.IndexOf("<Msg>\n    <Name>Welcome");
-            toc = toc.Remove(start, toc.IndexOf("</Msg>", start) + "</Msg>".Length - start);
+            int end = toc.IndexOf("</Msg>", toc.IndexOf("<Name>Welcome"));
+            toc = toc.Insert(end, "  <Expires>2020-12-31T00:00:00</Expires>\n  ");
             File.WriteAllText(Path.Combine(m_source, "toc.xml"), toc);
             TestEnvironment.BuildRepository(m_source, m_server);
             // A newer file than the one synced, as the server's Last-Modified counts whole seconds

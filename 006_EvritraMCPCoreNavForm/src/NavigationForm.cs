@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
+using Evritra.TVT.Core.Logging;
 
 namespace Evritra.MCP.Core.NavForm
 {
@@ -152,7 +153,7 @@ namespace Evritra.MCP.Core.NavForm
 
             if (this.m_currentPage != null)
             {
-                this.m_currentPage.WriteSettings(this.m_data);
+                ExchangeSettings(this.m_currentPage, false);
                 this.m_currentPage.Visible = false;
             }
 
@@ -162,7 +163,7 @@ namespace Evritra.MCP.Core.NavForm
                 page.Location = new Point(0, 0);
                 this.m_pagePanel.Controls.Add(page);
                 this.m_pages[index] = page;
-                page.ReadSettings(this.m_data);
+                ExchangeSettings(page, true);
                 // Filling the controls from the data is no change by the user.
                 page.IsDirty = false;
             }
@@ -174,6 +175,29 @@ namespace Evritra.MCP.Core.NavForm
             {
                 this.m_navLabels[i].Font = new Font(this.m_navLayoutPanel.Font,
                     i == index ? FontStyle.Bold : FontStyle.Regular);
+            }
+        }
+
+        /// <summary>
+        /// The page reads or writes its settings; what it throws (no data, or data of another
+        /// type) is logged and the page is shown all the same.
+        /// </summary>
+        private void ExchangeSettings(NavigationPage page, bool read)
+        {
+            try
+            {
+                if (read)
+                {
+                    page.ReadSettings(this.m_data);
+                }
+                else
+                {
+                    page.WriteSettings(this.m_data);
+                }
+            }
+            catch (Exception exc)
+            {
+                CLog.writeException("Exception exchanging page settings", "NavigationForm.ExchangeSettings", exc, 0L, null, null);
             }
         }
 
@@ -202,7 +226,7 @@ namespace Evritra.MCP.Core.NavForm
         {
             if (this.m_currentPage != null)
             {
-                this.m_currentPage.WriteSettings(this.m_data);
+                ExchangeSettings(this.m_currentPage, false);
             }
 
             if (this.m_alwaysSave || IsAnyPageDirty())

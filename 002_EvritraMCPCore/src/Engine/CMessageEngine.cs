@@ -31,8 +31,13 @@ namespace Evritra.MCP.Core.Engine
 				string osVersion = Environment.OSVersion.Version.ToString();
 				string culture = CultureInfo.CurrentCulture.Name;
 
-				// A different server, system or language needs the whole TOC again.
-				bool force = (url != server.LastSuccessfulURL) || (osVersion != server.LastOSVersion) || (culture != server.LastCulture);
+				// A local repository that failed its check on load lost messages: they come back
+				// from the whole TOC, as does a different server, system or language.
+				CMessageRepositoryLocal local = new CMessageRepositoryLocal();
+				bool bLoaded = true;
+				ArrayList localMessages = local.Load(null, ref bLoaded);
+
+				bool force = !bLoaded || (url != server.LastSuccessfulURL) || (osVersion != server.LastOSVersion) || (culture != server.LastCulture);
 				DateTime? lastSync = server.LastSuccessfulSyncTime;
 
 				if (!force && lastSync.HasValue &&
@@ -55,10 +60,6 @@ namespace Evritra.MCP.Core.Engine
 					ArrayList serverMessages = new ArrayList(tocMessages);
 					new CMessageFilterDownload().Filter(serverMessages);
 
-					CMessageRepositoryLocal local = new CMessageRepositoryLocal();
-					bool bLoaded = true;
-					ArrayList localMessages = local.Load(null, ref bLoaded);
-
 					// Download what is new or changed
 					ArrayList messagesToDownload = new ArrayList();
 					foreach (CMessage message in serverMessages)
@@ -79,13 +80,13 @@ namespace Evritra.MCP.Core.Engine
 						}
 					}
 
-					// Drop what the server no longer lists
+					// Drop what the server no longer lists or what the download filter now rejects
 					ArrayList deletedMessages = new ArrayList();
 					if (localMessages != null)
 					{
 						foreach (CMessage message in localMessages)
 						{
-							if (!tocMessages.Contains(message))
+							if (!serverMessages.Contains(message))
 							{
 								deletedMessages.Add(message);
 							}
