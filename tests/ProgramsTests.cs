@@ -76,7 +76,7 @@ namespace Evritra.MCP.Tests
             Assert.Equal(new[]
             {
                 "\"" + config + "\"",
-                "\"" + config + "\" /page=viewall",
+                TestEnvironment.InstallDir,
                 "Message Center Plus",
                 "@" + res + ",-102",
                 res + (IntPtr.Size == 4 ? ",-200" : ",-201"),

@@ -90,12 +90,15 @@ namespace Evritra.MCP.Core.Options
       /// </summary>
       protected override void Dispose(bool disposing)
       {
-         if (disposing && (components != null))
+         if (disposing)
          {
             // Extra setp we need to get this from leaking.
             SystemEvents.UserPreferenceChanged -= SystemEvents_UserPreferenceChanged;
 
-            components.Dispose();
+            if (components != null)
+            {
+               components.Dispose();
+            }
          }
          base.Dispose(disposing);
       }
@@ -632,6 +635,7 @@ namespace Evritra.MCP.Core.Options
                      removeItemFromAppList(getItemFromList(m_suggestedAppListBox,
                         appPath.ToUpperInvariant()), m_suggestedAppListBox);
                      addItemToAppList(appPath, m_restrictedAppListBox);
+                     IsDirty = true;
                   }
                   else if (!appPathExistsInList(m_restrictedAppListBox, appPath))
                   {
@@ -642,6 +646,7 @@ namespace Evritra.MCP.Core.Options
                         m_optionsData.RemoveFromSuggestedAppList(appPath);
                         m_optionsData.AddToRestrictedAppList(appPath);
                         addItemToAppList(appPath, m_restrictedAppListBox);
+                        IsDirty = true;
                      }
                      else
                      {
@@ -813,6 +818,9 @@ namespace Evritra.MCP.Core.Options
             // The image is stored under the path as its key. The item's ImageKey below uses the
             // same string, and that is how each row finds its icon.
             listViewBox.SmallImageList.Images.Add(appPath, bmp);
+            // The image list keeps the bitmap itself until its handle exists, so it is not
+            // disposed here.
+            bmp = null;
 
             newItem = new ListViewItem();
             newItem.Text = getAppDescription(appPath);
@@ -842,7 +850,8 @@ namespace Evritra.MCP.Core.Options
                "Adding ListViewItem from RestrictedAppList CPrivacyOptionsContent:private bool addItemToAppList(string appPath, ListView listViewBox)");
          }
 
-         // The icon and bitmap are disposed whether the add succeeded or failed.
+         // The icon, and a bitmap the image list did not take, are disposed whether the add
+         // succeeded or failed.
          if (ico != null)
          {
             ico.Dispose();
@@ -937,8 +946,8 @@ namespace Evritra.MCP.Core.Options
 
       public string this[string strID]
       {
-         // Lookup uses the current culture. ResourceManager returns null for an unknown ID.
-         get { return m_resourceManager.GetString(strID, System.Globalization.CultureInfo.CurrentCulture); }
+         // Lookup uses the current UI culture. ResourceManager returns null for an unknown ID.
+         get { return m_resourceManager.GetString(strID, System.Globalization.CultureInfo.CurrentUICulture); }
       }
    }
 }

@@ -34,6 +34,7 @@ namespace Evritra.MCP.Core.Options
         private static Icon GetIcon(string fileName, uint flags)
         {
             SHFILEINFO shfi = new SHFILEINFO();
+            m_icon = null;
 
             try
             {
@@ -55,8 +56,7 @@ namespace Evritra.MCP.Core.Options
                     "Loading Associated Icon from EXE. ShellIcon:private static Icon GetIcon(string fileName, uint flags)", 0L, null, null);
             }
 
-            // On failure this returns the icon stored by the last successful call, or null if none
-            // has succeeded. The returned icon is shared through the static field.
+            // On failure this returns null. The returned icon is shared through the static field.
             return m_icon;
         }
     }

@@ -74,7 +74,7 @@ namespace MCPPrep
                         // The path is quoted so a directory containing spaces still resolves to
                         // one file.
                         appPathKey.SetValue(null, "\"" + configFilePath + "\"");
-                        appPathKey.SetValue("Path", "\"" + configFilePath + "\" /page=viewall");
+                        appPathKey.SetValue("Path", mcpInstallDir);
                         appPathKey.Close();
                     }
 

@@ -21,7 +21,7 @@ namespace Evritra.MCP.Core.Application
             {
                 // Returns null when the name is not in the table for this culture or its
                 // fallbacks.
-                return m_resourceManager.GetString(strID, CultureInfo.CurrentCulture);
+                return m_resourceManager.GetString(strID, CultureInfo.CurrentUICulture);
             }
         }
     }

@@ -86,11 +86,13 @@ namespace Evritra.MCP.Core.Application
 						{
 							// No special "reboot required" messages to show so look to see if there are
 							// any other less urgent messages to show
-							msgsToCheck = msgEngine.GetMessages((MessageTypes)optionsData.SelectedMessageTypes & ~(MessageTypes.RebootRequired));
+							// Without settings the default, every message type, applies.
+							MessageTypes selectedTypes = (null != optionsData) ? optionsData.SelectedMessageTypes : MessageTypes.AllMessages;
+							msgsToCheck = msgEngine.GetMessages(selectedTypes & ~(MessageTypes.RebootRequired));
 							if (msgsToCheck != null && msgsToCheck.Count > 0)
 							{
 								// Respect minimum time between messages preference
-								if (CanShowMessageNow((CMessage)msgsToCheck[0], optionsData.MessageLastShown))
+								if (CanShowMessageNow((CMessage)msgsToCheck[0], (null != optionsData) ? optionsData.MessageLastShown : null))
 								{
 									msgsToShow.Add(msgsToCheck[0]);
                                     Form1 frm = new Form1((CMessage)msgsToCheck[0], optionsData);
@@ -105,7 +107,7 @@ namespace Evritra.MCP.Core.Application
 						if (!bDone)
 						{
                             // Log the messages
-                            LogMessages(msgsToCheck);
+                            LogMessages(msgsToShow);
 
 							// Clear out the messages
 							msgEngine.SaveMessages(msgsToShow);
@@ -349,6 +351,11 @@ namespace Evritra.MCP.Core.Application
 				{
 					subKey.Close();
 				}						
+
+				if (null != externalLib)
+				{
+					externalLib.Dispose();
+				}
 			}
 
 			return bRetVal; 

@@ -76,11 +76,12 @@ namespace PrivacyCheck
                     {
                         String line;
                         line = reader.ReadLine();
-                        // Each line is stored as read, with no trimming or case change. Blank
-                        // lines become empty entries, which never match a process path.
+                        // Each line is stored upper-cased, as the process paths it is matched
+                        // against are, with no trimming. Blank lines become empty entries, which
+                        // never match a process path.
                         while (line != null)
                         {
-                            list.Add(line);
+                            list.Add(line.ToUpperInvariant());
                             line = reader.ReadLine();
                         }
 
@@ -263,10 +264,9 @@ namespace PrivacyCheck
 
                             if (debugLogging) CLog.writeInformation("Checking if: " + tempProcess.MainModule.FileName + " is in restricted app list", "isRestrictedAppRunning");
 
-                            // Matching is exact and case-sensitive against the list entries, so a
-                            // line read from standard input only matches if it is already an
-                            // upper-case full path. For example, "C:\APPS\SHOW.EXE" matches, while
-                            // "c:\apps\show.exe" or a path with trailing spaces never does.
+                            // Both sides are upper-cased full paths, so "C:\APPS\SHOW.EXE" and
+                            // "c:\apps\show.exe" both match, while a path with trailing spaces never
+                            // does.
                             if (restrictedAppList.Contains(Path.GetFullPath(tempProcess.MainModule.FileName).ToUpperInvariant()))
                             {
                                
@@ -353,6 +353,9 @@ namespace PrivacyCheck
             }
             catch (System.Exception ex)
             {
+                // The query failed as a whole: no list, as the caller expects of a failed query.
+                userProcesses = null;
+                CLog.writeException("Exception occurred", "getUserProcesses", ex);
                 if (exceptionMsgBoxes) MessageBox.Show("Message: \n" + ex.Message + "\n\nStackTrace: \n" + ex.StackTrace);
             }
 

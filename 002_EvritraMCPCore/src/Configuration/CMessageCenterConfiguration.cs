@@ -41,72 +41,73 @@ namespace Evritra.MCP.Core.Configuration
                     RegistryKey decompression = mcp.OpenSubKey(McpDecompressionRegistryKey);
 
                     string localPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+
+                    // Count and names are read separately; the array is sized from SubKeyCount
+                    // and indexed by position in the names list.
+                    // Without a DecompressionAddIns subkey the configuration has no add-ins.
+                    int subKeyCount = (decompression != null) ? decompression.SubKeyCount : 0;
+                    RegistryKey addInKey = null;
+                    String[] subKeyNames = (decompression != null) ? decompression.GetSubKeyNames() : new String[0];
+                    // A subkey that fails to open leaves a null entry in this array, so
+                    // consumers must allow nulls.
+                    CDecompressionAddinInfo[] addInConfig = new CDecompressionAddinInfo[subKeyCount];
+                    int hoursSinceLastSync = 0;
+                    int daysBetweenMessages = 0;
+
+                    string localRepoPath = (localPath + McpLocalPath);
+                    string repoAddress = (string)mcp.GetValue(McpServerAddressValue, "");
+                    // Missing InstallDir gives an empty string, which turns off relative-path
+                    // resolution below.
+                    string install_dir = Environment.ExpandEnvironmentVariables((mcp.GetValue(McpAppPathValue, "")).ToString());
+
+
+                    for (int i = 0; i < subKeyCount; ++i)
+                    {
+                        addInKey = decompression.OpenSubKey(subKeyNames[i]);
+                        if (addInKey != null)
+                        {
+                            CDecompressionAddinInfo config = new CDecompressionAddinInfo();
+                            string partition = Environment.ExpandEnvironmentVariables((addInKey.GetValue(McpDecompressionDllValue, "")).ToString());
+                            Uri checkAbsolutePartition;
+                            // Only paths that do not parse as an absolute URI (e.g.
+                            // "addin.dll") are joined to the install directory; "C:\x.dll" is
+                            // kept as is.
+                            if (install_dir.Length > 1 && (!Uri.TryCreate(partition, UriKind.Absolute, out checkAbsolutePartition)))
+                            {
+                                // construct the absolute path relative to the install directory
+                                partition = Path.Combine(install_dir, partition);
+                            }
+                            config.pathToDll = partition;
+                            config.className = (string)addInKey.GetValue(McpDecompressionClassValue, "");
+                            addInConfig[i] = config;
+                            addInKey.Close();
+                        }
+                    }
+                    // Values must be REG_DWORD; any other registry type throws
+                    // InvalidCastException here, which discards everything read so far and
+                    // uses defaults.
+                    int value = (int)mcp.GetValue(McpAllowMarketingMessagesValue, 1);
+                    // Only 1 means allowed; 0 or any other number disables marketing messages.
+                    bool allowMarketingMessages = value == 1;
+                    value = (int)mcp.GetValue(McpTestModeValue, 0);
+                    bool testMode = value == 1;
+                    // Defaults: 24 hours between syncs and 7 days between displayed messages
+                    // when the values are absent.
+                    hoursSinceLastSync = (int)mcp.GetValue(McpHoursBetweenSyncValue, 24);
+                    daysBetweenMessages = (int)mcp.GetValue(McpDaysBetweenMessageDisplayValue, 7);
+
+                    cfgData = new CMessageCenterConfigurationData(localRepoPath,
+                                                                  repoAddress,
+                                                                  install_dir,
+                                                                  allowMarketingMessages,
+                                                                  testMode,
+                                                                  addInConfig,
+                                                                  hoursSinceLastSync,
+                                                                  daysBetweenMessages);
+                    // Close is skipped if an exception is thrown before it; the handles are
+                    // then left to the finalizer.
                     if (decompression != null)
                     {
-
-                        // Count and names are read separately; the array is sized from SubKeyCount
-                        // and indexed by position in the names list.
-                        int subKeyCount = decompression.SubKeyCount;
-                        RegistryKey addInKey = null;
-                        String[] subKeyNames = decompression.GetSubKeyNames();
-                        // A subkey that fails to open leaves a null entry in this array, so
-                        // consumers must allow nulls.
-                        CDecompressionAddinInfo[] addInConfig = new CDecompressionAddinInfo[subKeyCount];
-                        int hoursSinceLastSync = 0;
-                        int daysBetweenMessages = 0;
-
-                        string localRepoPath = (localPath + McpLocalPath);
-                        string repoAddress = (string)mcp.GetValue(McpServerAddressValue, "");
-                        // Missing InstallDir gives an empty string, which turns off relative-path
-                        // resolution below.
-                        string install_dir = Environment.ExpandEnvironmentVariables((mcp.GetValue(McpAppPathValue, "")).ToString());
-
-
-                        for (int i = 0; i < subKeyCount; ++i)
-                        {
-                            addInKey = decompression.OpenSubKey(subKeyNames[i]);
-                            if (addInKey != null)
-                            {
-                                CDecompressionAddinInfo config = new CDecompressionAddinInfo();
-                                string partition = Environment.ExpandEnvironmentVariables((addInKey.GetValue(McpDecompressionDllValue, "")).ToString());
-                                Uri checkAbsolutePartition;
-                                // Only paths that do not parse as an absolute URI (e.g.
-                                // "addin.dll") are joined to the install directory; "C:\x.dll" is
-                                // kept as is.
-                                if (install_dir.Length > 1 && (!Uri.TryCreate(partition, UriKind.Absolute, out checkAbsolutePartition)))
-                                {
-                                    // construct the absolute path relative to the install directory
-                                    partition = Path.Combine(install_dir, partition);
-                                }
-                                config.pathToDll = partition;
-                                config.className = (string)addInKey.GetValue(McpDecompressionClassValue, "");
-                                addInConfig[i] = config;
-                                addInKey.Close();
-                            }
-                        }
-                        // Values must be REG_DWORD; any other registry type throws
-                        // InvalidCastException here, which discards everything read so far and
-                        // uses defaults.
-                        int value = (int)mcp.GetValue(McpAllowMarketingMessagesValue, 1);
-                        // Only 1 means allowed; 0 or any other number disables marketing messages.
-                        bool allowMarketingMessages = value == 1;
-                        value = (int)mcp.GetValue(McpTestModeValue, 0);
-                        bool testMode = value == 1;
-                        // Defaults: 24 hours between syncs and 7 days between displayed messages
-                        // when the values are absent.
-                        hoursSinceLastSync = (int)mcp.GetValue(McpHoursBetweenSyncValue, 24);
-                        daysBetweenMessages = (int)mcp.GetValue(McpDaysBetweenMessageDisplayValue, 7);
-
-                        cfgData = new CMessageCenterConfigurationData(localRepoPath,
-                                                                      repoAddress,
-                                                                      install_dir,
-                                                                      allowMarketingMessages,
-                                                                      testMode,
-                                                                      addInConfig,
-                                                                      hoursSinceLastSync,
-                                                                      daysBetweenMessages);
-                        // Close is skipped if an exception is thrown before it; the handles are
-                        // then left to the finalizer.
                         decompression.Close();
                     }
                     mcp.Close();
@@ -145,8 +146,6 @@ namespace Evritra.MCP.Core.Configuration
             //  we need to populate the values with defaults.
             if (cfgData == null)
             {
-                // Defaults also apply when the main key exists but has no DecompressionAddIns
-                // subkey, since cfgData is only built inside that branch.
                 string localPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                 string localRepoPath = localPath + McpLocalPath;
 

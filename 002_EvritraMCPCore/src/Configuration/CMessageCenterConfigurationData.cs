@@ -133,13 +133,12 @@ namespace Evritra.MCP.Core.Configuration
             {
                 if ( (object)op1 != null )
                 {
-                    // m_DaysBetweenMessages is not in this comparison, so two configurations
-                    // differing only in that value compare equal.
                     if ( op1.m_LocalRepositoryPath != op2.m_LocalRepositoryPath 
                         || op1.m_ServerRepositoryAddress != op2.m_ServerRepositoryAddress 
                         || op1.m_MessageCenterApplicationPath != op2.m_MessageCenterApplicationPath 
                         || op1.m_IsTestMode != op2.m_IsTestMode 
                         || op1.m_HoursBetweenSync != op2.m_HoursBetweenSync 
+                        || op1.m_DaysBetweenMessages != op2.m_DaysBetweenMessages 
                         || op1.m_AllowMarketingMessages != op2.m_AllowMarketingMessages)
                     {
                         r = false;
@@ -149,10 +148,13 @@ namespace Evritra.MCP.Core.Configuration
                     // skips the element loop for configurations that differ early.
                     if ( r == true )
                     {
-                        // This assumes both add-in arrays exist; the main constructor leaves the
-                        // array null when it gets null add-in information, and this line then
-                        // throws NullReferenceException.
-                        if ( op1.DecompressionAddinInfoList.Length != op2.DecompressionAddinInfoList.Length )
+                        // The main constructor leaves the array null when it gets null add-in
+                        // information; such a list equals only another null list.
+                        if ( op1.DecompressionAddinInfoList == null || op2.DecompressionAddinInfoList == null )
+                        {
+                            r = ( op1.DecompressionAddinInfoList == op2.DecompressionAddinInfoList );
+                        }
+                        else if ( op1.DecompressionAddinInfoList.Length != op2.DecompressionAddinInfoList.Length )
                         {
                             r = false;
                         }
@@ -256,8 +258,8 @@ namespace Evritra.MCP.Core.Configuration
             m_HoursBetweenSync = minHoursBetweenSyncs;
             m_DaysBetweenMessages = minDaysBetweenMessages;
             
-            // With null input the add-in list stays null rather than empty;
-            // GetDecompressionAddInInfo, the copy constructor and == all read its Length.
+            // With null input the add-in list stays null rather than empty, and
+            // GetDecompressionAddInInfo then returns null.
             if ( decompressionAddInInformation != null )
             {
                 DecompressionAddinInfoList = new CDecompressionAddinInfo[decompressionAddInInformation.Length];
@@ -299,13 +301,15 @@ namespace Evritra.MCP.Core.Configuration
             m_HoursBetweenSync = configData.m_HoursBetweenSync;
             m_DaysBetweenMessages = configData.m_DaysBetweenMessages;
 
-            // create an array the same size as the source array, copy all the source elements into the new array
-            DecompressionAddinInfoList = new CDecompressionAddinInfo[configData.DecompressionAddinInfoList.Length];
-            // This dereferences the source list without a null check, so copying an instance built
-            // with null add-in information throws NullReferenceException.
-            for ( int i = 0; i < configData.DecompressionAddinInfoList.Length; ++i )
+            // create an array the same size as the source array, copy all the source elements into the new array;
+            // a null source list stays null in the copy
+            if ( configData.DecompressionAddinInfoList != null )
             {
-                DecompressionAddinInfoList[i] = new CDecompressionAddinInfo( configData.DecompressionAddinInfoList[i] );
+                DecompressionAddinInfoList = new CDecompressionAddinInfo[configData.DecompressionAddinInfoList.Length];
+                for ( int i = 0; i < configData.DecompressionAddinInfoList.Length; ++i )
+                {
+                    DecompressionAddinInfoList[i] = new CDecompressionAddinInfo( configData.DecompressionAddinInfoList[i] );
+                }
             }
         }
 
@@ -317,9 +321,9 @@ namespace Evritra.MCP.Core.Configuration
         /// <returns>'true' if equal to this instance; 'false' otherwise.</returns>
         public override bool Equals( object obj )
         {
-            // The cast throws InvalidCastException when obj is a different type; a null obj
-            // reaches == and compares unequal to this instance.
-            return ( this == ( CMessageCenterConfigurationData ) obj ) ? true : false;
+            // An object of another type, like a null obj, reaches == as null and compares unequal
+            // to this instance.
+            return ( this == ( obj as CMessageCenterConfigurationData ) ) ? true : false;
         }
 
         /// <summary>

@@ -174,6 +174,14 @@ namespace Evritra.MCP.Core.FileDownload
                 CLog.writeException(ex.Message, "Evritra.Core.MCP.FileDownload CFileDownloadHttp.DateLastModified(Uri? uri)", ex);
                 lastModified = null;
              }
+             finally
+             {
+                // Closing the response hands its connection back for the next request.
+                if (response != null)
+                {
+                    response.Close();
+                }
+             }
 
             return lastModified;
         }
@@ -269,7 +277,8 @@ namespace Evritra.MCP.Core.FileDownload
                     }
 
                     // ContentLength is -1 when the server sends no length. The size check then
-                    // fails and an error is logged, although the written file is kept.
+                    // fails and an error is logged, although the written file is kept with the
+                    // server's status; a size other than an announced length is a failed download.
                     totalBytes = response.ContentLength;
                     reader = new BinaryReader(response.GetResponseStream(), Encoding.Default);
                     // CreateNew throws an IOException if the file still exists, which happens when
@@ -295,7 +304,7 @@ namespace Evritra.MCP.Core.FileDownload
                     else
                     {
                         CLog.writeError("The file size of the downloaded file " + uri.AbsolutePath + " is not the same as the file size of the file on the server", "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)");
-                        fileDownloadInfo.HttpStatus = response.StatusCode;
+                        fileDownloadInfo.HttpStatus = (totalBytes < 0) ? response.StatusCode : HttpStatusCode.ExpectationFailed;
                     }
                 }
             }
@@ -332,7 +341,7 @@ namespace Evritra.MCP.Core.FileDownload
             finally
             {
                 // Closing the writer flushes and closes the file stream, so a partial file is
-                // released even after an error.
+                // released even after an error; closing the response releases its connection.
                 if (reader != null)
                 {
                     reader.Close();
@@ -340,6 +349,10 @@ namespace Evritra.MCP.Core.FileDownload
                 if (writer != null)
                 {
                     writer.Close();
+                }
+                if (response != null)
+                {
+                    response.Close();
                 }
             }
             return fileDownloadInfo;

@@ -102,9 +102,9 @@ namespace Evritra.MCP.Core.InetTools
 			// false.
 			if (null == m_IsInternetAvailable)
 			{
-				// The field is set to false before the lookups, so an unexpected exception still
-				// leaves a non-null value for the cast on return.
-				m_IsInternetAvailable = false; // the default is false
+				// The result is kept in a local and stored once the lookups are done, so a second
+				// caller meanwhile does its own lookups instead of reading a provisional false.
+				bool isAvailable = false; // the default is false
 
 				// Hosts are tried in order and the first one resolving to at least one address
 				// ends the search. A failed lookup is logged and the next host is tried.
@@ -122,7 +122,7 @@ namespace Evritra.MCP.Core.InetTools
 							IPHostEntry hostEntry = Dns.GetHostEntry(hostName);
 							if ((hostEntry.AddressList != null) && (hostEntry.AddressList.Length > 0))
 							{
-								m_IsInternetAvailable = true;
+								isAvailable = true;
 								break; 
 							}
 						}
@@ -132,7 +132,7 @@ namespace Evritra.MCP.Core.InetTools
 						}
 					}
 
-					if (m_IsInternetAvailable == false)
+					if (isAvailable == false)
 					{
 						CLog.writeWarning("An internet connection is unavailable.", "Evritra.MCP.Core.InetTools.CToolsInet.IsInternetAvailable()");
 
@@ -146,6 +146,7 @@ namespace Evritra.MCP.Core.InetTools
 				{
 					CLog.writeException(exp.Message,"Evritra.MCP.Core.InetTools.CToolsInet IsInternetAvailable()", exp);
 				}
+				m_IsInternetAvailable = isAvailable;
 			}
 			return (bool)m_IsInternetAvailable;
 		}		

@@ -838,21 +838,23 @@ namespace Evritra.MCP.Core.Message
             try {
                 if (userName != null) {
                     string strErrorInfo;
+                    bool bReset = true;
 
                     // Only the first policy whose name matches is reset. The method returns true
-                    // even when no user matches or when Reset reports failure.
+                    // even when no user matches, and false when Reset reports failure.
                     foreach (CMessagePolicy messagePolicy in m_Policy) {
                         if (EqualsIgnoreCase(messagePolicy.UserName, userName)) {
                             if (!messagePolicy.Reset()) {
                                 strErrorInfo = "ResetPolicy failed for user " + userName;
                                 CLog.writeError(strErrorInfo, "ResetPolicy");
+                                bReset = false;
                             }
 
                             break;
                         }
                     }
 
-                    bSuccess = true;
+                    bSuccess = bReset;
                 } else {
                     CLog.writeError("Null parameter: userName", "CMessage.ResetPolicy");
                     throw new ArgumentNullException("userName", "CMessage.ResetPolicy");
@@ -872,18 +874,19 @@ namespace Evritra.MCP.Core.Message
 
             try {
                 string strErrorInfo;
+                bool bAllReset = true;
 
-                // Stops at the first policy whose Reset fails; the policies after it are left as
-                // they were. The result is still true.
+                // A policy whose Reset fails is logged and the rest are still reset; the result
+                // is then false.
                 foreach (CMessagePolicy messagePolicy in m_Policy) {
                     if (!messagePolicy.Reset()) {
                         strErrorInfo = "policy.Reset failed";
                         CLog.writeError(strErrorInfo, "ResetPolicy");
-                        break;
+                        bAllReset = false;
                     }
                 }
 
-                bSuccess = true;
+                bSuccess = bAllReset;
             } catch (Exception exp) {
                 CLog.writeException("Exception", "ResetPolicy for all users", exp);
             }
@@ -962,6 +965,8 @@ namespace Evritra.MCP.Core.Message
                 foreach (CMessagePolicy policy in policies) {
                     m_Policy.Add(new CMessagePolicy(policy));
                 }
+
+                bSuccess = true;
             } catch (Exception exp) {
                 CLog.writeException("Exception", "SetPolicies()", exp);
             }
@@ -974,9 +979,10 @@ namespace Evritra.MCP.Core.Message
         /// </summary>
         public override bool Equals(object obj) {
             bool Match = false;
+            CMessage other = obj as CMessage;
             // Only Name is compared, which is looser than the == operator, which checks most
-            // fields.
-            if (this.m_MessageName == ((CMessage)obj).m_MessageName) {
+            // fields. Null or an object of another type never matches.
+            if (other != null && this.m_MessageName == other.m_MessageName) {
                 Match = true;
             }
             return Match;

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Drawing;
+using System.IO;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
@@ -90,7 +91,7 @@ namespace Evritra.MCP.Core.MessageControl
 		/// Launches the specified application or document.
 		/// </summary>
 		/// <param name="verb">(for documents) Action taken on the filename, for example "print".</param>
-		/// <param name="filename">String containing the application's file name or path.</param>
+		/// <param name="filename">String containing the application's file name or path, inside the current message's folder.</param>
 		/// <param name="arguments">(for applications) Command line arguments.</param>
 		/// <param name="workingDirectory">Working directory.</param>
 		/// <param name="windowStyle">Specifies the window state to use when the process is started. Should be one of Normal, Hidden, Minimized or Maximized.</param>
@@ -134,6 +135,14 @@ namespace Evritra.MCP.Core.MessageControl
 
 			try
 			{
+				// A page may only start what its own message folder holds.
+				string folder = Path.GetFullPath(this.MessagePath.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+				psi.FileName = Path.GetFullPath(Path.Combine(folder, filename.Replace('\\', Path.DirectorySeparatorChar)));
+				if (!psi.FileName.StartsWith(folder, StringComparison.OrdinalIgnoreCase))
+				{
+					throw new UnauthorizedAccessException("The file " + filename + " is outside the message folder");
+				}
+
 				process = System.Diagnostics.Process.Start(psi);
 
 				if (wait == true)

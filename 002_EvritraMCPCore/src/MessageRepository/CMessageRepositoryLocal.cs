@@ -164,13 +164,13 @@ namespace Evritra.MCP.Core.MessageRepository
 						}//end if
 						else
 						{
+							m_MessageList.RemoveAt(i);
+							bSuccess = false;
+
 							if (Directory.Exists(message.MessagePath))
 							{
 								Directory.Delete(message.MessagePath, true);
 							}
-
-							m_MessageList.RemoveAt(i);
-							bSuccess = false;
 						}//end else
 					}
 				}
@@ -271,8 +271,14 @@ namespace Evritra.MCP.Core.MessageRepository
 						{
 							m_MessageList = new ArrayList ();
 						}
-						m_MessageList.Add(message);
-						CopyMessageFiles(message, null);
+						if(CopyMessageFiles(message, null))
+						{
+							m_MessageList.Add(message);
+						}
+						else
+						{
+							CLog.writeError("Error copying files for message: " + message.Name, "LocalRepository.Add", 0, null, null);
+						}
 					}
 				}
 				bRet = true;
@@ -337,6 +343,7 @@ namespace Evritra.MCP.Core.MessageRepository
 						m_MessageList.Insert(i, new CMessage(message));
 					}
 				}
+				bRet = true;
 			}
 			catch(Exception e)
 			{
@@ -422,19 +429,17 @@ namespace Evritra.MCP.Core.MessageRepository
 				if(existingPath != null)
 				{
 					Directory.Delete(existingPath, true);
-					copyDirectory(message.MessagePath, existingPath);
+					bRet = copyDirectory(message.MessagePath, existingPath);
 					message.MessagePath = existingPath;
 					AddFileList(message, existingPath);
 				}
 				else
 				{
 					string path = GetMessagePathFromName(message.Name, true);
-					copyDirectory(message.MessagePath, path);
+					bRet = copyDirectory(message.MessagePath, path);
 					message.MessagePath = path;
 					AddFileList(message, path);
 				}
-
-				bRet = true;
 			}
 			catch(Exception e)
 			{
@@ -534,7 +539,7 @@ namespace Evritra.MCP.Core.MessageRepository
 
 			try
 			{
-				char[] invalidChars = Path.GetInvalidPathChars();
+				char[] invalidChars = Path.GetInvalidFileNameChars();
 
 				//replace invalid chars with underscores
 				foreach(char c in invalidChars)
@@ -570,8 +575,10 @@ namespace Evritra.MCP.Core.MessageRepository
                 /// </summary>
                 /// <param name="Src">Source directory.</param>
                 /// <param name="Dst">Destination directory.</param>
-                private static void copyDirectory(string Src,string Dst)
+                /// <returns>True if every file was copied.</returns>
+                private static bool copyDirectory(string Src,string Dst)
 		{
+			bool bRet = false;
 			try
 			{
 				if(Src == null)
@@ -595,13 +602,17 @@ namespace Evritra.MCP.Core.MessageRepository
 				{
 					if(Directory.Exists(Entry))
 					{
-						copyDirectory(Entry, Dst + Path.GetFileName(Entry));
+						if(!copyDirectory(Entry, Dst + Path.GetFileName(Entry)))
+						{
+							throw new IOException("Error copying folder " + Entry);
+						}
 					}
 					else
 					{
 						File.Copy(Entry,Dst+ Path.GetFileName(Entry),true);
 					}
 				}
+				bRet = true;
 			}
 			catch(UnauthorizedAccessException e)
 			{
@@ -639,11 +650,13 @@ namespace Evritra.MCP.Core.MessageRepository
 			{
 				CLog.writeException("Exception", "LocalRepository.copyDirectory", e, 0, null, null);
 			}
+			return bRet;
         }
 
         private bool SerializeMessages()
         {
             bool bRet = false;
+            Stream stream = null;
 
             try
             {
@@ -661,7 +674,7 @@ namespace Evritra.MCP.Core.MessageRepository
                     }
                     Directory.CreateDirectory(m_LocalRepositoryFileLocation ?? CMessageCenterConfiguration.Data.LocalRepositoryPath);
 
-                    Stream stream = File.Open(localRepositoryFileName, FileMode.Create, FileAccess.Write, FileShare.None);
+                    stream = File.Open(localRepositoryFileName, FileMode.Create, FileAccess.Write, FileShare.None);
 
                     if(stream != null)
                     {
@@ -726,12 +739,20 @@ namespace Evritra.MCP.Core.MessageRepository
             {
                 CLog.writeException("Exception", "LocalRepository.Serialize", e, 0, null, null);
             }
+            finally
+            {
+                if(stream != null)
+                {
+                    stream.Close();
+                }
+            }
             return bRet;
         }
 
         private bool DeserializeMessages(Uri databasePath)
         {
             bool bRet = false;
+            Stream stream = null;
 
             try
             {
@@ -744,8 +765,8 @@ namespace Evritra.MCP.Core.MessageRepository
                 }
                 else
                 {
-                    this.m_LocalRepositoryFileLocation = databasePath.AbsolutePath;
-                    localRepositoryFileName = databasePath.AbsolutePath + m_LocalRepositoryFile;
+                    this.m_LocalRepositoryFileLocation = databasePath.LocalPath;
+                    localRepositoryFileName = databasePath.LocalPath + m_LocalRepositoryFile;
                 }
 
                 if(File.Exists(localRepositoryFileName))
@@ -770,7 +791,8 @@ namespace Evritra.MCP.Core.MessageRepository
                     else
                     {
                         BinaryFormatter binaryFormatter = new BinaryFormatter();
-                        Stream stream = File.Open(localRepositoryFileName, FileMode.Open, FileAccess.Read, FileShare.None);
+                        binaryFormatter.Binder = new LocalRepositoryBinder();
+                        stream = File.Open(localRepositoryFileName, FileMode.Open, FileAccess.Read, FileShare.None);
 
                         if(stream != null)
                         {
@@ -835,8 +857,36 @@ namespace Evritra.MCP.Core.MessageRepository
             {
                 CLog.writeException("Exception", "LocalRepository.Deserialize", e, 0, null, null);
             }
+            finally
+            {
+                if(stream != null)
+                {
+                    stream.Close();
+                }
+            }
 
             return bRet;
+        }
+
+        /// <summary>
+        /// Only lets the types the repository stores be read back from the repository file.
+        /// </summary>
+        private sealed class LocalRepositoryBinder : SerializationBinder
+        {
+            private static readonly Type[] m_AllowedTypes = { typeof(ArrayList), typeof(CMessage), typeof(CMessagePolicy), typeof(CMessageFileInfo), typeof(MessageTypes), typeof(FormFactors), typeof(LogLevel) };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach(Type type in m_AllowedTypes)
+                {
+                    if(typeName == type.FullName)
+                    {
+                        return type;
+                    }
+                }
+
+                throw new SerializationException("Unexpected type " + typeName + " in the local repository");
+            }
         }
 
 		/// <summary>

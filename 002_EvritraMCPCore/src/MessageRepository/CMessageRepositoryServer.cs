@@ -125,18 +125,21 @@ namespace Evritra.MCP.Core.MessageRepository
                     tocFilePath = new Uri(sourceLocation);
 
                     FileSecurity AclNew = new FileSecurity();
-                    // The copy is owned by the local Administrators group no matter who owned the
-                    // source. Setting an owner other than yourself generally needs elevated
-                    // rights, so a non-elevated caller can get an exception here, which the catch
-                    // below logs.
-                    AclNew.SetOwner(new NTAccount("Administrators"));
+                    // The copy is owned by the local Administrators group (by its well-known SID,
+                    // whatever the group is called on this system) no matter who owned the source,
+                    // when the caller runs with that group's rights; only then may it set that owner.
+                    SecurityIdentifier administrators = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
+                    if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(administrators))
+                    {
+                        AclNew.SetOwner(administrators);
+                    }
 
                     // Replace the ACL, while maintaining the correct ones
                     foreach (FileSystemAccessRule Rule in Rules)
                     {
-                        // Each identity keeps its allow or deny type but is raised to FullControl,
-                        // whatever narrower rights it had on the source.
-                        FileSystemAccessRule AccessRule = new FileSystemAccessRule(Rule.IdentityReference, FileSystemRights.FullControl, Rule.AccessControlType);
+                        // Each identity keeps its allow or deny type and the rights it had on the
+                        // source.
+                        FileSystemAccessRule AccessRule = new FileSystemAccessRule(Rule.IdentityReference, Rule.FileSystemRights, Rule.AccessControlType);
 
                         AclNew.AddAccessRule(AccessRule);
                     }
@@ -829,13 +832,14 @@ namespace Evritra.MCP.Core.MessageRepository
         public bool Close(bool syncSuccessful)
         {
             bool retVal = false;
+            bool dataSaved = true;
             try
             {
                 // Sync data is written only after a successful sync, so a failed run never
                 // replaces the recorded last-sync time, URL or TOC timestamp.
                 if (syncSuccessful)
                 {
-                    ServerRepositoryData.Serialize(m_serverUpdateData);
+                    dataSaved = ServerRepositoryData.Serialize(m_serverUpdateData);
                 }           
 				
 				// clean up temp directories						
@@ -851,7 +855,7 @@ namespace Evritra.MCP.Core.MessageRepository
 					Directory.Delete(m_serverDbTempDir, true);
 				}
 				
-                retVal = true;
+                retVal = dataSaved;
             }
             catch (System.IO.IOException ioe)
             {
@@ -935,9 +939,8 @@ namespace Evritra.MCP.Core.MessageRepository
 				    }
 
 				    info = httpDownload.DownloadFile(tocFilePath, lastModifiedTime, m_serverDbTempDir, true);
-				    // This reads info without a null check, so a null info ends up as a
-				    // NullReferenceException in the generic catch.
-				    if (info.HttpStatus == HttpStatusCode.OK && info.HttpStatus != null)
+				    // A null info or one without an HTTP status counts as a failed download.
+				    if (info != null && info.HttpStatus == HttpStatusCode.OK)
 				    {
 					    m_tocDownloadStatus = TocDownloadStatusValues.DownloadSuccess;
 					    // The server's timestamp is saved for the next conditional request. It
@@ -945,7 +948,7 @@ namespace Evritra.MCP.Core.MessageRepository
 					    m_serverUpdateData.TocLastModified = info.DateLastModified;                                             
 					    retVal = new Uri(info.AbsoulteFileName);
 				    }
-				    else if(info.HttpStatus.Value == HttpStatusCode.NotModified)
+				    else if(info != null && info.HttpStatus == HttpStatusCode.NotModified)
 				    {
 					    m_tocDownloadStatus = TocDownloadStatusValues.NotDownloaded;
 				    }

@@ -98,7 +98,7 @@ namespace Evritra.MCP.Core.MessageRepository
                 // The file is checked again here because it may have been removed since
                 // construction. If it disappears between this check and Load, the IOException is
                 // caught below and null is returned.
-                throw new FileNotFoundException("m_pathToTocFile", "The file " + m_pathToTocFile + "does not exist");
+                throw new FileNotFoundException("The file " + m_pathToTocFile + " does not exist", m_pathToTocFile);
             }
             // Every exception raised from here on is logged and turns the result into null. The
             // null-path and missing-file checks above sit outside the try, so they still reach the
