@@ -336,6 +336,46 @@ namespace Evritra.MCP.Tests
             Assert.False(loaded);
             Assert.False(Directory.Exists(m_repository + "\\Messages\\First"));
         }
+
+        [Fact]
+        public void AMessageIsStoredOnlyWithAllItsFiles()
+        {
+            CMessage missing = Sample.Message("Missing");
+            missing.MessagePath = Path.Combine(TestEnvironment.WorkDir, "no-such-message");
+            Store(Source("News/Today"), missing);
+
+            bool loaded;
+            ArrayList messages = Load(out loaded);
+            Assert.True(loaded);
+            Assert.Equal("News/Today", Sample.Names(messages));
+            Assert.Equal("<html>News/Today</html>", File.ReadAllText(Path.Combine(((CMessage)messages[0]).MessagePath, CMessageControl.MessagePage)));
+        }
+
+        [Fact]
+        public void ARepositoryGivenAsAFileUriIsKeptInThatFolder()
+        {
+            string folder = Path.Combine(Sample.Folder("custom repository"), "store");
+            bool loaded = true;
+            new CMessageRepositoryLocal().Load(new Uri(folder), ref loaded);
+            Assert.True(File.Exists(Path.Combine(folder, "LocalRepository.bin")));
+        }
+    }
+
+    public class MessageTests
+    {
+        [Fact]
+        public void EqualsMatchesOnlyAMessageOfTheSameNameAndSetPoliciesReportsSuccess()
+        {
+            CMessage message = Sample.Message("Tip");
+            Assert.True(message.Equals(Sample.Message("Tip")));
+            Assert.False(message.Equals(null));
+            Assert.False(message.Equals("Tip"));
+
+            CMessagePolicy policy = message.GetPolicy(CMessage.McpUser);
+            policy.ShowCount = 2;
+            Assert.True(message.SetPolicies(new ArrayList { policy }));
+            Assert.Equal(2, message.GetPolicy(CMessage.McpUser).ShowCount);
+        }
     }
 
     public class AddInFactoryTests
@@ -398,6 +438,27 @@ namespace Evritra.MCP.Tests
             File.WriteAllText(cab, "");
             Assert.NotNull(new CDecompressionAddInFactory(addIns).GetDecompressionAddIn(cab));
         }
+
+        [Fact]
+        public void WithoutAddInsTheConfigurationKeepsItsValuesCopiesAndCompares()
+        {
+            // A registry of its own, with the main key and no DecompressionAddIns subkey
+            string script = Path.Combine(Sample.Folder("config-without-addins"), "config.cs");
+            File.WriteAllText(script,
+                "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\Evritra\\Message Center Plus\", \"ServerRepositoryAddress\", \"http://server.example/toc.cab\");\n" +
+                "Microsoft.Win32.Registry.SetValue(@\"HKEY_LOCAL_MACHINE\\SOFTWARE\\Evritra\\Message Center Plus\", \"MinimumDaysBetweenMessages\", 3);\n" +
+                "var data = Evritra.MCP.Core.Configuration.CMessageCenterConfiguration.Data;\n" +
+                "print(data.ServerRepositoryAddress + \" \" + data.MinDaysBetweenMessages + \" \" + data.GetDecompressionAddInInfo().Length);\n");
+            string references = "";
+            foreach (string dll in new[] { "Evritra.TVT.Core.dll", "Evritra.MCP.Core.DecompressionAddIn.dll", "Evritra.MCP.Core.dll" })
+                references += "\"-r:" + Path.Combine(TestEnvironment.InstallDir, dll) + "\" ";
+            Assert.Equal("http://server.example/toc.cab 3 0", TestEnvironment.Run("csharp", references + "\"" + script + "\"",
+                "MONO_REGISTRY_PATH=" + Path.Combine(Path.GetDirectoryName(script), "registry")).Trim());
+
+            CMessageCenterConfigurationData bare = new CMessageCenterConfigurationData("repository", "server", "install", true, false, null, 24, 7);
+            Assert.True(new CMessageCenterConfigurationData(bare) == bare);
+            Assert.False(bare == new CMessageCenterConfigurationData("repository", "server", "install", true, false, new CDecompressionAddinInfo[0], 24, 7));
+        }
     }
 
     public class MessageControlTests
@@ -419,6 +480,23 @@ namespace Evritra.MCP.Tests
                 Assert.False(closed);
                 external.RequestClose();
                 Assert.True(closed);
+            }
+        }
+
+        [Fact]
+        public void APageLaunchesOnlyWhatItsMessageFolderHolds()
+        {
+            string folder = Sample.Folder("launch");
+            File.WriteAllText(Path.Combine(folder, "done.sh"), "#!/bin/sh\nexit 3\n");
+            TestEnvironment.Run("chmod", "+x \"" + Path.Combine(folder, "done.sh") + "\"", null);
+            CMessage message = Sample.Message("Launching");
+            message.MessagePath = folder;
+            using (CMessageControl control = new CMessageControl())
+            {
+                control.CurrentMessage = message;
+                CHostServices external = new CHostServices(control);
+                Assert.Equal(3, external.Launch(null, "done.sh", "", null, null, false, false, true));
+                Assert.Equal(-1, external.Launch(null, "/bin/true", "", null, null, false, false, true));
             }
         }
     }

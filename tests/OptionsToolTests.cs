@@ -116,6 +116,41 @@ namespace Evritra.MCP.Tests
         }
 
         [Fact]
+        public void BrowsingToASuggestedProgramMovesItAndMarksThePageChanged()
+        {
+            string program = Path.Combine(Sample.Folder("browse"), "Player.exe");
+            File.WriteAllText(program, "MZ");
+            COptionsData data = Open();
+            data.AddToSuggestedAppList(program);
+            CPrivacyOptionsContent page = Page<CPrivacyOptionsContent>(2);
+
+            // Picks the program in the page's file dialog once the dialog is open
+            System.Windows.Forms.Timer pick = new System.Windows.Forms.Timer { Interval = 200 };
+            pick.Tick += delegate
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog == m_form) continue;
+                    pick.Stop();
+                    foreach (Control control in dialog.Controls)
+                        if (control.GetType() == typeof(ComboBox) && control.Text == "") control.Text = program;
+                    foreach (Control control in dialog.Controls)
+                        if (control is Button && control.Text == "Open") ((Button)control).PerformClick();
+                    break;
+                }
+            };
+            pick.Start();
+            Field<Button>(page, "m_browseForAppButton").PerformClick();
+            pick.Dispose();
+
+            ArrayList restrictedApps = new ArrayList(), suggestedApps = new ArrayList();
+            Assert.True(data.LoadAppLists(restrictedApps, suggestedApps));
+            Assert.Equal(new object[] { program }, restrictedApps.ToArray());
+            Assert.Empty(suggestedApps);
+            Assert.True(page.IsDirty);
+        }
+
+        [Fact]
         public void WithoutOptionsDataThePrivacyPageIsStillShown()
         {
             Open();

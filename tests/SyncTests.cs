@@ -3,6 +3,7 @@ using System.Collections;
 using System.IO;
 using Evritra.MCP.Core.Configuration;
 using Evritra.MCP.Core.Engine;
+using Evritra.MCP.Core.FileDownload;
 using Evritra.MCP.Core.Message;
 using Evritra.MCP.Core.MessageRepository;
 using Xunit;
@@ -37,6 +38,17 @@ namespace Evritra.MCP.Tests
             foreach (CMessage message in messages) names.Add(message.Name);
             names.Sort();
             return string.Join(" ", (string[])names.ToArray(typeof(string)));
+        }
+
+        [Fact]
+        public void TheLastModifiedDateCanBeAskedAgainAndAgain()
+        {
+            using (TestEnvironment.Serve(m_server))
+            {
+                CFileDownloadHttp http = new CFileDownloadHttp("test");
+                for (int i = 0; i < 3; i++)
+                    Assert.NotNull(http.DateLastModified(new Uri(TestEnvironment.TocUrl)));
+            }
         }
 
         [Fact]
