@@ -271,13 +271,10 @@ namespace Evritra.MCP.Core.MessageRepository
 						{
 							m_MessageList = new ArrayList ();
 						}
+						// A copy failure is logged where it happens; the message is then left out.
 						if(CopyMessageFiles(message, null))
 						{
 							m_MessageList.Add(message);
-						}
-						else
-						{
-							CLog.writeError("Error copying files for message: " + message.Name, "LocalRepository.Add", 0, null, null);
 						}
 					}
 				}
