@@ -109,16 +109,16 @@ namespace Evritra.MCP.Core.FileDownload
 
         /// <summary>
         /// Downloads the file to the downloadDir. If the file already exists it will be deleted 
-        /// if the deleteExsitingFile parameter is true.
+        /// if the deleteExistingFile parameter is true.
         /// </summary>
         /// <param name="uri">The URI of the file</param>
         /// <param name="downloadDir">The local download directory.</param>
-        /// <param name="deleteExsitingFile">bool to indicate if a exisiting file should be deleted.</param>
+        /// <param name="deleteExistingFile">bool to indicate if an existing file should be deleted.</param>
         /// <returns>The CFileDownloadInfo object.</returns>
-        public CFileDownloadInfoHttp DownloadFile(Uri uri, DateTime? lastModified, string downloadDir, bool deleteExsitingFile)
+        public CFileDownloadInfoHttp DownloadFile(Uri uri, DateTime? lastModified, string downloadDir, bool deleteExistingFile)
         {
             m_lastModified = lastModified;
-            return DownloadFile(uri, downloadDir, deleteExsitingFile);
+            return DownloadFile(uri, downloadDir, deleteExistingFile);
         }
 
         /// <summary>
@@ -188,13 +188,13 @@ namespace Evritra.MCP.Core.FileDownload
 
         /// <summary>
         /// Downloads the file to the downloadDir. If the file already exists it will be deleted 
-        /// if the deleteExsitingFile parameter is true.
+        /// if the deleteExistingFile parameter is true.
         /// </summary>
         /// <param name="uri">The URI of the file</param>
         /// <param name="downloadDir">The local download directory.</param>
-        /// <param name="deleteExsitingFile">bool to indicate if a exisiting file should be deleted.</param>
+        /// <param name="deleteExistingFile">bool to indicate if an existing file should be deleted.</param>
         /// <returns>The CFileDownloadInfo object.</returns>
-        public CFileDownloadInfoHttp DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)
+        public CFileDownloadInfoHttp DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)
         {
             if (uri == null)
             {
@@ -271,9 +271,9 @@ namespace Evritra.MCP.Core.FileDownload
                         throw new InvalidDataException(("No File Name Could be obtained from the URL " + uri.AbsoluteUri));
                     }
 
-                    if (deleteExsitingFile && System.IO.File.Exists(fileDownloadInfo.AbsoulteFileName))
+                    if (deleteExistingFile && System.IO.File.Exists(fileDownloadInfo.AbsoluteFileName))
                     {
-                        System.IO.File.Delete(fileDownloadInfo.AbsoulteFileName);
+                        System.IO.File.Delete(fileDownloadInfo.AbsoluteFileName);
                     }
 
                     // ContentLength is -1 when the server sends no length. The size check then
@@ -282,8 +282,8 @@ namespace Evritra.MCP.Core.FileDownload
                     totalBytes = response.ContentLength;
                     reader = new BinaryReader(response.GetResponseStream(), Encoding.Default);
                     // CreateNew throws an IOException if the file still exists, which happens when
-                    // deleteExsitingFile is false. That is reported as ExpectationFailed.
-                    writer = new BinaryWriter(new FileStream(fileDownloadInfo.AbsoulteFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None));
+                    // deleteExistingFile is false. That is reported as ExpectationFailed.
+                    writer = new BinaryWriter(new FileStream(fileDownloadInfo.AbsoluteFileName, FileMode.CreateNew, FileAccess.Write, FileShare.None));
 
                     count = reader.Read(buffer, 0, bufferSize);
                     while (count > 0)
@@ -303,7 +303,7 @@ namespace Evritra.MCP.Core.FileDownload
                     }
                     else
                     {
-                        CLog.writeError("The file size of the downloaded file " + uri.AbsolutePath + " is not the same as the file size of the file on the server", "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)");
+                        CLog.writeError("The file size of the downloaded file " + uri.AbsolutePath + " is not the same as the file size of the file on the server", "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)");
                         fileDownloadInfo.HttpStatus = (totalBytes < 0) ? response.StatusCode : HttpStatusCode.ExpectationFailed;
                     }
                 }
@@ -313,7 +313,7 @@ namespace Evritra.MCP.Core.FileDownload
                 HttpWebResponse httpWebResponse = we.Response as HttpWebResponse;
                 if (httpWebResponse == null)
                 {
-                    CLog.writeException(we.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)", we);
+                    CLog.writeException(we.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)", we);
                     // ExpectationFailed marks failures with no HTTP response, such as name
                     // resolution errors, timeouts or local IO faults.
                     fileDownloadInfo.HttpStatus = HttpStatusCode.ExpectationFailed;
@@ -322,7 +322,7 @@ namespace Evritra.MCP.Core.FileDownload
                 {
                     if (httpWebResponse.StatusCode != HttpStatusCode.NotModified)
                     {
-                        CLog.writeException(we.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)", we);
+                        CLog.writeException(we.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)", we);
                     }
 
                     fileDownloadInfo.HttpStatus = httpWebResponse.StatusCode;
@@ -330,12 +330,12 @@ namespace Evritra.MCP.Core.FileDownload
             }
             catch (IOException ioex)
             {
-                CLog.writeException(ioex.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)", ioex);
+                CLog.writeException(ioex.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)", ioex);
                 fileDownloadInfo.HttpStatus = HttpStatusCode.ExpectationFailed;
             }
             catch (Exception ex)
             {
-                CLog.writeException(ex.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)", ex);
+                CLog.writeException(ex.Message, "Evritra.Core.MCP.FileDownload DownloadFile(Uri uri, string downloadDir, bool deleteExistingFile)", ex);
                 fileDownloadInfo.HttpStatus = HttpStatusCode.ExpectationFailed;
             }
             finally

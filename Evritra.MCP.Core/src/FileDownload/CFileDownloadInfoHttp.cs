@@ -91,7 +91,7 @@ namespace Evritra.MCP.Core.FileDownload
         /// <summary>
         /// The Full path name of the file
         /// </summary>
-        public String AbsoulteFileName
+        public String AbsoluteFileName
         {
             get
             {

@@ -765,7 +765,7 @@ namespace Evritra.MCP.Core.MessageRepository
                                         if (info.HttpStatus == HttpStatusCode.OK)
                                         {
                                             // set new path to local relative path
-                                            msg.MessagePath = info.AbsoulteFileName;
+                                            msg.MessagePath = info.AbsoluteFileName;
                                         }
                                         else
                                         {
@@ -946,7 +946,7 @@ namespace Evritra.MCP.Core.MessageRepository
 					    // The server's timestamp is saved for the next conditional request. It
 					    // reaches disk only through Close(true).
 					    m_serverUpdateData.TocLastModified = info.DateLastModified;                                             
-					    retVal = new Uri(info.AbsoulteFileName);
+					    retVal = new Uri(info.AbsoluteFileName);
 				    }
 				    else if(info != null && info.HttpStatus == HttpStatusCode.NotModified)
 				    {
