@@ -51,7 +51,7 @@ namespace Evritra.MCP.Core.Configuration
                     // A subkey that fails to open leaves a null entry in this array, so
                     // consumers must allow nulls.
                     CDecompressionAddinInfo[] addInConfig = new CDecompressionAddinInfo[subKeyCount];
-                    int hoursSinceLastSync = 0;
+                    int hoursBetweenSync = 0;
                     int daysBetweenMessages = 0;
 
                     string localRepoPath = (localPath + McpLocalPath);
@@ -67,17 +67,17 @@ namespace Evritra.MCP.Core.Configuration
                         if (addInKey != null)
                         {
                             CDecompressionAddinInfo config = new CDecompressionAddinInfo();
-                            string partition = Environment.ExpandEnvironmentVariables((addInKey.GetValue(McpDecompressionDllValue, "")).ToString());
-                            Uri checkAbsolutePartition;
+                            string dllPath = Environment.ExpandEnvironmentVariables((addInKey.GetValue(McpDecompressionDllValue, "")).ToString());
+                            Uri absoluteDllUri;
                             // Only paths that do not parse as an absolute URI (e.g.
                             // "addin.dll") are joined to the install directory; "C:\x.dll" is
                             // kept as is.
-                            if (install_dir.Length > 1 && (!Uri.TryCreate(partition, UriKind.Absolute, out checkAbsolutePartition)))
+                            if (install_dir.Length > 1 && (!Uri.TryCreate(dllPath, UriKind.Absolute, out absoluteDllUri)))
                             {
                                 // construct the absolute path relative to the install directory
-                                partition = Path.Combine(install_dir, partition);
+                                dllPath = Path.Combine(install_dir, dllPath);
                             }
-                            config.pathToDll = partition;
+                            config.pathToDll = dllPath;
                             config.className = (string)addInKey.GetValue(McpDecompressionClassValue, "");
                             addInConfig[i] = config;
                             addInKey.Close();
@@ -93,7 +93,7 @@ namespace Evritra.MCP.Core.Configuration
                     bool testMode = value == 1;
                     // Defaults: 24 hours between syncs and 7 days between displayed messages
                     // when the values are absent.
-                    hoursSinceLastSync = (int)mcp.GetValue(McpHoursBetweenSyncValue, 24);
+                    hoursBetweenSync = (int)mcp.GetValue(McpHoursBetweenSyncValue, 24);
                     daysBetweenMessages = (int)mcp.GetValue(McpDaysBetweenMessageDisplayValue, 7);
 
                     cfgData = new CMessageCenterConfigurationData(localRepoPath,
@@ -102,7 +102,7 @@ namespace Evritra.MCP.Core.Configuration
                                                                   allowMarketingMessages,
                                                                   testMode,
                                                                   addInConfig,
-                                                                  hoursSinceLastSync,
+                                                                  hoursBetweenSync,
                                                                   daysBetweenMessages);
                     // Close is skipped if an exception is thrown before it; the handles are
                     // then left to the finalizer.

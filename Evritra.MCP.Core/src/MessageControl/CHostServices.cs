@@ -180,11 +180,11 @@ namespace Evritra.MCP.Core.MessageControl
 				if (m_MTM == null)
 				{
 					ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2", "select * from Win32_ComputerSystem");
-					foreach (ManagementObject wql in searcher.Get())
+					foreach (ManagementObject computerSystem in searcher.Get())
 					{
-						if (wql != null)
+						if (computerSystem != null)
 						{
-							m_MTM = wql["Model"].ToString();
+							m_MTM = computerSystem["Model"].ToString();
 							break;
 						}
 					}
