@@ -267,7 +267,7 @@ namespace Evritra.MCP.Core.Message
                 if (!m_Repeat.HasValue) {
                     return null;
                 }
-                return new Int16?(m_Repeat.Value);
+                return m_Repeat.Value;
             }
             set {
                 m_Repeat = value;
@@ -282,7 +282,7 @@ namespace Evritra.MCP.Core.Message
                 if (!m_Frequency.HasValue) {
                     return null;
                 }
-                return new Int16?(m_Frequency.Value);
+                return m_Frequency.Value;
             }
             set {
                 m_Frequency = value;
@@ -1027,10 +1027,10 @@ namespace Evritra.MCP.Core.Message
                             // compared, so duplicates do not matter. For example {"A","a","B"}
                             // equals {"b","A"}, but {"A"} does not equal {"A","C"}.
                             foreach (string o in op1) {
-                                str1 = (string)o;
+                                str1 = o;
                                 match = false;
                                 foreach (string o2 in op2) {
-                                    str2 = (string)o2;
+                                    str2 = o2;
 
                                     // Strings are matched case-insensitively, so differing case in
                                     // machine type or platform ids does not make two messages
@@ -1050,10 +1050,10 @@ namespace Evritra.MCP.Core.Message
                             if (equal) {
                                 // we've met all other's elements, but are _we_ a filtered subset of _their_ elements?
                                 foreach (string o2 in op2) {
-                                    str2 = (string)o2;
+                                    str2 = o2;
                                     match = false;
                                     foreach (string o in op1) {
-                                        str1 = (string)o;
+                                        str1 = o;
 
                                         if (EqualsIgnoreCase(str1, str2)) {
                                             match = true;
