@@ -120,7 +120,7 @@ namespace Evritra.MCP.Core.Application
                                     // Copy just the two fields this run changes before reloading,
                                     // so other settings saved meanwhile are preserved.
                                     DateTime? LastShown = optionsData.MessageLastShown;
-                                    bool checkedDoNotMessage = optionsData.UserCheckedDoNotShowAgain;
+                                    bool checkedDoNotShowAgain = optionsData.UserCheckedDoNotShowAgain;
 
                                     //we need to re-create the options data object and not write back any of the data
                                     //we read because there is potential for us to overwrite data set by 
@@ -130,7 +130,7 @@ namespace Evritra.MCP.Core.Application
                                     if (null != optionsData)
                                     {
                                         optionsData.MessageLastShown = LastShown;
-                                        optionsData.UserCheckedDoNotShowAgain = checkedDoNotMessage;
+                                        optionsData.UserCheckedDoNotShowAgain = checkedDoNotShowAgain;
                                         optionsData.Save();
                                     }
 
@@ -251,7 +251,7 @@ namespace Evritra.MCP.Core.Application
 			bool bRetVal = true;
 			// Exit code 1 from the checker means interrupting is fine; any other code suppresses
 			// the popup.
-			const int backgrounforeground = 1;
+			const int okToInterruptExitCode = 1;
 
 			const string subKeyPath = @"Software\Evritra\Message Center Plus";
 			const string keyName = "InstallDir";
@@ -261,7 +261,7 @@ namespace Evritra.MCP.Core.Application
 			ArrayList restrictedAppList = null;
 
 			StreamWriter sw = null;
-			Process externalLib = null;
+			Process checkerProcess = null;
 			RegistryKey subKey = null;
 			
 			try
@@ -281,22 +281,22 @@ namespace Evritra.MCP.Core.Application
 						if (File.Exists(checkerPath))
 						{
 							// Prepare to exec the checker
-							externalLib = new Process();
-							externalLib.StartInfo.RedirectStandardInput = true;
-							externalLib.StartInfo.ErrorDialog = false;
+							checkerProcess = new Process();
+							checkerProcess.StartInfo.RedirectStandardInput = true;
+							checkerProcess.StartInfo.ErrorDialog = false;
 							
 							// Redirecting standard input requires UseShellExecute to be false.
-							externalLib.StartInfo.UseShellExecute = false;
+							checkerProcess.StartInfo.UseShellExecute = false;
 
 							// Set the file name of the process to the path and filename of the checker
-							externalLib.StartInfo.FileName = checkerPath;
+							checkerProcess.StartInfo.FileName = checkerPath;
 
 							restrictedAppList = new ArrayList();
 
 							// Launch it
-							externalLib.Start();
+							checkerProcess.Start();
 
-							sw = externalLib.StandardInput;
+							sw = checkerProcess.StandardInput;
 							if (null != sw)
 							{
 								// Pass the list of apps we consider to be restricted
@@ -312,10 +312,10 @@ namespace Evritra.MCP.Core.Application
 								sw.Close();
 
 								// Wait for the process to exit
-								externalLib.WaitForExit();
+								checkerProcess.WaitForExit();
 
 								// Examine the process exit code
-								if (externalLib.ExitCode != backgrounforeground)
+								if (checkerProcess.ExitCode != okToInterruptExitCode)
 								{
 									bRetVal = false;
 									CLog.writeInformation("Message Center Plus will NOT run. " + checkerPath + " returned true", "Checking for privacy conditions before running MCP");
@@ -352,9 +352,9 @@ namespace Evritra.MCP.Core.Application
 					subKey.Close();
 				}						
 
-				if (null != externalLib)
+				if (null != checkerProcess)
 				{
-					externalLib.Dispose();
+					checkerProcess.Dispose();
 				}
 			}
 

@@ -305,7 +305,7 @@ namespace PrivacyCheck
         {
             WindowsIdentity windowsIdentity = null;
             ArrayList userProcesses = null;
-            Process[] grandOldProcessList = Process.GetProcesses();
+            Process[] allProcesses = Process.GetProcesses();
             
 
             try
@@ -328,16 +328,16 @@ namespace PrivacyCheck
                     // skips only that process.
                     try
                     {
-                        string[] pid = new string[1];
+                        string[] ownerSid = new string[1];
             
                         // GetOwnerSid writes the SID into the first slot of the argument array,
                         // which is why a one-element array is passed and then read back.
-                        WMI_Process.InvokeMethod("GetOwnerSid", pid);
+                        WMI_Process.InvokeMethod("GetOwnerSid", ownerSid);
 
                         // Owners are compared by SID string in upper case, so a process run under
-                        // another account, or one whose owner cannot be read (pid[0] stays null),
+                        // another account, or one whose owner cannot be read (ownerSid[0] stays null),
                         // is left out of the list.
-                        if (pid[0] != null && pid[0].ToUpperInvariant() == windowsIdentity.User.Value.ToUpperInvariant())  // check this is the same user
+                        if (ownerSid[0] != null && ownerSid[0].ToUpperInvariant() == windowsIdentity.User.Value.ToUpperInvariant())  // check this is the same user
                         {
                             // this line is executed only for processes that are owned by the current user because a processId cannot
                             // be found if the user does not own it so no exception expected here
