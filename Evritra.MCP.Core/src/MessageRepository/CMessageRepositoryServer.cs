@@ -388,7 +388,7 @@ namespace Evritra.MCP.Core.MessageRepository
         {
             private static string m_serializedBinFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Evritra\MessageCenterPlus\ServerRepository\ServerRepositoryData.db";
 
-            private DateTime? m_tocDateLastModified = default(DateTime?);
+            private DateTime? m_tocDateLastModified = null;
             public DateTime? TocLastModified
             {
                 get
@@ -401,7 +401,7 @@ namespace Evritra.MCP.Core.MessageRepository
                 }
             }
 
-            private DateTime? m_lastSuccessfulSync = default(DateTime?);
+            private DateTime? m_lastSuccessfulSync = null;
             public DateTime? LastSuccessfulSync
             {
                 get
@@ -460,8 +460,8 @@ namespace Evritra.MCP.Core.MessageRepository
             /// </summary>
             public ServerRepositoryData()
             {
-                m_tocDateLastModified = new DateTime?(default(DateTime));
-                m_lastSuccessfulSync = new DateTime?(default(DateTime));
+                m_tocDateLastModified = DateTime.MinValue;
+                m_lastSuccessfulSync = DateTime.MinValue;
                 m_lastURL = "";
                 m_lastOSVersion = "";
                 m_lastCulture = "";
@@ -930,7 +930,7 @@ namespace Evritra.MCP.Core.MessageRepository
 			    // earlier value.
 			    if(CToolsInet.IsInternetAvailable())
 			    {
-				    DateTime? lastModifiedTime = default(DateTime?);
+				    DateTime? lastModifiedTime = null;
 				    // Force sends no last-modified time, so the server has to return the full file
 				    // and not 304.
 				    if (!force)
