@@ -793,8 +793,7 @@ namespace Evritra.MCP.Core.MessageRepository
 
                         if(stream != null)
                         {
-                            object obj = binaryFormatter.Deserialize(stream);
-                            m_MessageList = (ArrayList) obj;
+                            m_MessageList = (ArrayList) binaryFormatter.Deserialize(stream);
                             stream.Close();
                             bRet = true;
                         }

@@ -1427,12 +1427,12 @@ namespace Evritra.MCP.Core.MessageRepository
             {                
                 // Attributes is read from an element here. A node without attributes yields no
                 // match and null.
-                foreach (XmlNode childNode in xmlNode.Attributes)
+                foreach (XmlNode attributeNode in xmlNode.Attributes)
                 {
-                    //compare each node's name with the TAG name..if found retValue = childnode;
-                    if (childNode.Name.ToUpperInvariant() == name.ToUpperInvariant())
+                    //compare each node's name with the TAG name..if found retValue = attributeNode;
+                    if (attributeNode.Name.ToUpperInvariant() == name.ToUpperInvariant())
                     {
-                        retValue = childNode;
+                        retValue = attributeNode;
                         break;  //escape loop when node is found
                     }
                 }//Finished forach loop that goes through every attribute node
